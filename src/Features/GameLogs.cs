@@ -44,7 +44,7 @@ internal static class GameLogs
             // between is missed. Seen removes the overlap.
             AppDomain.CurrentDomain.AssemblyLoad += OnAssemblyLoad;
         }
-        foreach (var e in AppDomain.CurrentDomain.GetAssemblies()) Add(e);
+        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies()) Add(assembly);
     }
 
     private static void OnAssemblyLoad(object sender, AssemblyLoadEventArgs args) { Add(args.LoadedAssembly); }

@@ -13,7 +13,7 @@ namespace GameLogBridge
     [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
     public sealed class GameLogBridge : BasePlugin
     {
-        internal static new ManualLogSource Logger { get; private set; }
+        internal static ManualLogSource Logger { get; private set; }
         public static GameLogBridge Instance { get; private set; }
 
         public override void Load()

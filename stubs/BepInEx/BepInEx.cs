@@ -65,9 +65,10 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
+            var id = $"{section}.{key}";
             lock (entries)
             {
-                if (entries.TryGetValue($"{section}.{key}", out var bound)) return (ConfigEntry<T>)bound;
+                if (entries.TryGetValue(id, out var bound)) return (ConfigEntry<T>)bound;
                 var entry = new ConfigEntry<T> { Value = defaultValue };
                 string current = null, value = null;
                 if (File.Exists(path))
@@ -85,7 +86,7 @@ namespace BepInEx.Configuration
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.AppendAllText(path, $"[{section}]\n## {description}\n{key} = {Convert.ToString(defaultValue, CultureInfo.InvariantCulture)}\n\n");
                 }
-                entries[$"{section}.{key}"] = entry;
+                entries[id] = entry;
                 return entry;
             }
         }
